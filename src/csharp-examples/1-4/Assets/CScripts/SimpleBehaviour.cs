@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class SimpleBehaviour : MonoBehaviour {
+    public bool offOnOff = false;
+
+	void Start () {
+
+	}
+	
+    void OnDisable() {
+        off();
+    }
+
+    public void off() {
+        this.gameObject.SetActive(false);
+    }
+
+    public void on() {
+        this.gameObject.SetActive(true);
+    }
+}
