@@ -85,7 +85,7 @@ public class ListApartmentDataController : MonoBehaviour
 			string s2 = string.Empty;
 			bool b = false;
 
-			Main.LoadingData[] es = Main.instance.DATA;
+			Main.KomplexData[] es = Main.instance.DATA;
 			for (int i = 0; i < es.Length; i++)
 			{
 				s2 = es[i].id + "_" + es[i].imageId;

@@ -147,6 +147,7 @@ public class Main : MonoBehaviour
     void Awake()
     {
         instance = this;
+        SceneManager.sceneLoaded += SceneLoaded;
 
         var allObjects = Resources.FindObjectsOfTypeAll<GameObject>().ToList();
 		allObjects.ForEach(f => { DontDestroyOnLoad(f); });
@@ -513,6 +514,7 @@ public class Main : MonoBehaviour
 
                 readData(www.text);
                 initializeData();
+                dataReaded = true;
 
 				if (startState)
                 {
@@ -726,6 +728,11 @@ public class Main : MonoBehaviour
 
     public void displayClipState()
     {
+        if (PlayerPrefs.HasKey(CLIP))
+        {
+            var clip = PlayerPrefs.GetString(CLIP);
+            displayAppartmentState(clip.Split('_')[0]);
+        }
     }
 
     public void displayAppartmentState(string appId)

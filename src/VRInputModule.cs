@@ -1,0 +1,7 @@
+using UnityEngine.EventSystems;
+
+public class VRInputModule : BaseInputModule {
+    public override void Process()
+    {
+    }
+}
