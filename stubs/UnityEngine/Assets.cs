@@ -1,8 +1,5 @@
 // Stand-in for Unity's Texture, Texture2D, Shader, Material and AudioClip: plain data holders,
 // nothing is decoded, rendered or played (an image's size is read from its PNG or JPEG header).
-using System.IO;
-using System.IO.Compression;
-
 namespace UnityEngine
 {
     public enum FilterMode { Point, Bilinear, Trilinear }
@@ -29,7 +26,7 @@ namespace UnityEngine
             height = size.y;
         }
 
-        public byte[] EncodeToJPG() => data ?? BlankPng(width, height);
+        public byte[] EncodeToJPG() => data;
 
         // Width and height from a PNG's IHDR or a JPEG's SOFn marker; 8 x 8 when neither.
         static (int x, int y) ImageSize(byte[] b)
@@ -53,43 +50,6 @@ namespace UnityEngine
         }
 
         static int Int(byte[] b, int i) => (b[i] << 24) | (b[i + 1] << 16) | (b[i + 2] << 8) | b[i + 3];
-
-        // A blank (black, greyscale) PNG of the given size.
-        internal static byte[] BlankPng(int width, int height)
-        {
-            var raw = new MemoryStream();
-            using (var z = new ZLibStream(raw, CompressionLevel.Fastest, true))
-            {
-                var row = new byte[width + 1];
-                for (int y = 0; y < height; y++) z.Write(row, 0, row.Length);
-            }
-            var png = new MemoryStream();
-            png.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 });
-            var ihdr = new byte[13];
-            Put(ihdr, 0, width); Put(ihdr, 4, height); ihdr[8] = 8;
-            Chunk(png, "IHDR", ihdr);
-            Chunk(png, "IDAT", raw.ToArray());
-            Chunk(png, "IEND", new byte[0]);
-            return png.ToArray();
-        }
-
-        static void Put(byte[] b, int i, int v) { b[i] = (byte)(v >> 24); b[i + 1] = (byte)(v >> 16); b[i + 2] = (byte)(v >> 8); b[i + 3] = (byte)v; }
-
-        static void Chunk(Stream s, string type, byte[] body)
-        {
-            var b = new byte[body.Length + 12];
-            Put(b, 0, body.Length);
-            for (int i = 0; i < 4; i++) b[4 + i] = (byte)type[i];
-            body.CopyTo(b, 8);
-            uint crc = 0xFFFFFFFF;
-            for (int i = 4; i < b.Length - 4; i++)
-            {
-                crc ^= b[i];
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
-            }
-            Put(b, b.Length - 4, (int)~crc);
-            s.Write(b, 0, b.Length);
-        }
     }
 
     public class Shader : Object
