@@ -30,11 +30,6 @@ namespace UnityEngine
             return gameObjectRef.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return gameObjectRef.GetComponent(type);
-        }
-
         public T[] GetComponents<T>()
         {
             return gameObjectRef.GetComponents<T>();
@@ -43,16 +38,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>()
         {
             return gameObjectRef.GetComponentInChildren<T>();
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T found = t.gameObject.GetComponent<T>();
-                if (found != null) return found;
-            }
-            return default(T);
         }
     }
 
@@ -126,11 +111,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.owner == this) routine.Stop();
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in EngineHost.coroutines.ToArray())
@@ -148,16 +128,6 @@ namespace UnityEngine
         {
             EngineHost.invokes.RemoveAll(i => i.owner == this && i.methodName == methodName);
         }
-
-        public void CancelInvoke()
-        {
-            EngineHost.invokes.RemoveAll(i => i.owner == this);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return EngineHost.invokes.Exists(i => i.owner == this && i.methodName == methodName);
-        }
     }
 
     public class YieldInstruction { }
@@ -170,11 +140,7 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get { return true; } }
-        public float progress { get { return 1f; } }
-    }
+    public class AsyncOperation : YieldInstruction { }
 
     // A running coroutine: stepped by EngineHost until its enumerator ends, it is stopped, or its object goes.
     public sealed class Coroutine : YieldInstruction

@@ -1,7 +1,7 @@
 // Stand-in for the Unity player loop: the host API (for the player and the tests only) that has no counterpart
 // in Unity: a fresh world, loading a scene built in code, running frames in real time, feeding touches, keys
 // and the gyroscope, and the device's settings. Also the life cycle of behaviours (Awake, OnEnable, Start,
-// Update, LateUpdate, OnDisable, OnDestroy) in hierarchy order, Invoke, coroutines and Destroy.
+// Update, OnDisable, OnDestroy) in hierarchy order, Invoke, coroutines and Destroy.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -130,8 +130,7 @@ namespace UnityEngine
                     Call(b, "Start");
                 }
             }
-            List<MonoBehaviour> behaviours = Behaviours();
-            foreach (MonoBehaviour b in behaviours)
+            foreach (MonoBehaviour b in Behaviours())
             {
                 if (b.started && b.isActiveAndEnabled && !b.destroyed) Call(b, "Update");
             }
@@ -145,10 +144,6 @@ namespace UnityEngine
                 }
             }
             RunCoroutines(false);
-            foreach (MonoBehaviour b in behaviours)
-            {
-                if (b.started && b.isActiveAndEnabled && !b.destroyed) Call(b, "LateUpdate");
-            }
             RunCoroutines(true);
             foreach (Object o in destroyQueue.ToArray()) DestroyNow(o);
             destroyQueue.Clear();

@@ -15,8 +15,6 @@ namespace UnityEngine.Events
         protected void AddCall(Delegate call) { if (call != null) calls.Add(call); }
         protected void RemoveCall(Delegate call) { calls.RemoveAll(c => c.Equals(call)); }
         protected Delegate[] Snapshot() => calls.ToArray();
-
-        public void RemoveAllListeners() => calls.Clear();
     }
 
     [Serializable]

@@ -31,12 +31,10 @@ namespace UnityEngine
             {
                 return;
             }
-            if (go.transform.parent != null)
+            if (go.transform.parent == null)
             {
-                Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects: " + go.name);
-                return;
+                go.keepOnLoad = true;
             }
-            go.keepOnLoad = true;
         }
 
         public static T Instantiate<T>(T original) where T : Object

@@ -12,8 +12,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
 
-        public bool isLoaded { get { return true; } }
-
         // Every root object of the world, DontDestroyOnLoad ones included, in the order they were made.
         public GameObject[] GetRootGameObjects()
         {

@@ -26,13 +26,9 @@ namespace UnityEngine
         }
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
-        public TouchPhase phase;
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z }
@@ -76,15 +72,7 @@ namespace UnityEngine
 
         internal static void NextFrame()
         {
-            var touches = new Touch[fed.Length];
-            for (int i = 0; i < fed.Length; i++)
-            {
-                touches[i].fingerId = i;
-                touches[i].position = fed[i];
-                touches[i].phase = i >= current.Length ? TouchPhase.Began
-                    : current[i].position == fed[i] ? TouchPhase.Stationary : TouchPhase.Moved;
-            }
-            current = touches;
+            current = Array.ConvertAll(fed, p => new Touch { position = p });
             keysDown.Clear();
             keysDown.UnionWith(keysNext);
             keysNext.Clear();
@@ -256,11 +244,6 @@ namespace UnityEngine
         public static void Log(object message)
         {
             Console.Error.WriteLine(message);
-        }
-
-        public static void LogWarning(object message)
-        {
-            Console.Error.WriteLine("Warning: " + message);
         }
 
         public static void LogError(object message)

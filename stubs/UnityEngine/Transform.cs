@@ -139,11 +139,6 @@ namespace UnityEngine
             return children[index];
         }
 
-        public int GetSiblingIndex()
-        {
-            return parentRef != null ? parentRef.children.IndexOf(this) : EngineHost.roots.IndexOf(gameObject);
-        }
-
         public Transform Find(string n)
         {
             foreach (Transform c in children)
