@@ -109,7 +109,8 @@ public static class MainScene
         RectTransform prefabs = Ui("Prefabs", null, 750, 1334, 375, 667);
         prefabs.gameObject.SetActive(false);
 
-        Image ke = Img("KomplexElement", prefabs, 750, 500);
+        // List elements are placed from the top of their list's content.
+        Image ke = Img("KomplexElement", prefabs, 750, 500, 0, -250);
         ke.gameObject.AddComponent<Button>();
         var kel = ke.gameObject.AddComponent<ListKomplexDataElement>();
         kel.imageLoader = Picture(ke.transform);
@@ -119,7 +120,7 @@ public static class MainScene
         kel.year = TextObj("Year", ke.transform, "", 150, 40, 280, -100);
         kel.clip = Img("Clip", ke.transform, 40, 40, 330, 200);
 
-        Image ae = Img("ApartmentElement", prefabs, 750, 500);
+        Image ae = Img("ApartmentElement", prefabs, 750, 500, 0, -250);
         ae.gameObject.AddComponent<Button>();
         var ael = ae.gameObject.AddComponent<ListApartmentDataElement>();
         ael.imageLoader = Picture(ae.transform);
@@ -141,9 +142,11 @@ public static class MainScene
         upc.pinButton = planPin.gameObject.AddComponent<Button>();
         upc.canvasGroup = planPin.gameObject.AddComponent<CanvasGroup>();
 
+        // A world-space canvas seen by the VR scene's camera: 100 units make 0.5 at the pins' distance of 3.
         RectTransform panoPin = Ui("PanoramaPin", prefabs, 100, 100);
+        panoPin.localScale = Vector3.one * 0.005f;
         var pc = panoPin.gameObject.AddComponent<PinController>();
-        panoPin.gameObject.AddComponent<Canvas>();
+        panoPin.gameObject.AddComponent<Canvas>().worldCamera = vrScene.dummyCamera.GetComponent<Camera>();
         pc.canvasGroup = panoPin.gameObject.AddComponent<CanvasGroup>();
         Image pinButton = Img("PinButton", panoPin, 100, 100);
         pc.pinButton = pinButton.gameObject.AddComponent<Button>();
@@ -151,7 +154,7 @@ public static class MainScene
         pc.progressBar.fillAmount = 0;
         vrScene.pinPrefab = pc;
 
-        // Intro: three pages swiped by touch
+        // Intro: three pages swiped by touch; inactive at start (Main.displayClipState shows it)
         intro.ignoreInput = false;
         intro.nextSlider = kPage;
         string[] introTexts = { "Квартиры в 360°", "Выберите квартиру", "Осмотритесь вокруг" };
@@ -173,6 +176,7 @@ public static class MainScene
         Btn("BackButton", intro.transform, "Назад", 200, 80, -250, -520, intro.previewPageOrExit);
         Button nextButton = Btn("NextButton", intro.transform, "Далее", 200, 80, 250, -520, intro.ClickNextButton);
         intro.gameObject.AddComponent<NextButtonFadeController>().buttonGroup = nextButton.gameObject.AddComponent<CanvasGroup>();
+        intro.gameObject.SetActive(false);
 
         // Complexes
         RectTransform kBody = kPage.pages[0];
@@ -233,6 +237,9 @@ public static class MainScene
         // VR page (touch mode)
         RectTransform vBody = vrui.pages[0];
         vrui.OnStartShow.AddListener(() => vrScene.show(false));
+        Image touchArea = Img("TouchArea", vBody, 750, 1334);
+        touchArea.color = new Color(1, 1, 1, 0);
+        touchArea.gameObject.AddComponent<PinRaycaster>();
         Button vrBack = Btn("BackButton", vBody, "Назад", 140, 80, -290, 610,
             vrScene.hide, () => vrui.setNextSlider(aPage), vrui.hide);
         loader.errorButtonEvent = vrBack.gameObject.AddComponent<ButtonEvent>();
@@ -245,9 +252,6 @@ public static class MainScene
         main.gyroToggle = ToggleObj("GyroToggle", vBody, null, 80, 80, 300, 510, out _);
         main.gyroToggle.gameObject.AddComponent<ToggleEvents>();
         loader.progressBar = vrScene.panoramaProgressBar = Progress("Progress", "ProgressBar", vBody);
-        Image touchArea = Img("TouchArea", vBody, 750, 1334);
-        touchArea.color = new Color(1, 1, 1, 0);
-        touchArea.gameObject.AddComponent<PinRaycaster>();
         vrScene.groupToIgnore = new[] { vrui.GetComponent<CanvasGroup>() };
 
         // VR page (VR mode)
@@ -329,11 +333,12 @@ public static class MainScene
         return s;
     }
 
-    // A page: inactive, not swiped, one page child ("Page") holding its content.
+    // A page: inactive, not swiped (no exit page), one page child ("Page") holding its content.
     static CustomSlider Page(string name, Transform parent)
     {
         CustomSlider s = Slider(name, parent);
         s.ignoreInput = true;
+        s.useExitPage = false;
         s.pages = new[] { Ui("Page", s.transform, 750, 1334) };
         s.gameObject.SetActive(false);
         return s;
@@ -391,16 +396,19 @@ public static class MainScene
     static (RectTransform viewport, RectTransform content, CanvasGroup group, RectTransform reload, CanvasGroup nothing, ScrollController scroll)
         ListParts(string prefix, Transform body, float height)
     {
-        RectTransform viewport = Ui(prefix + "Viewport", body, 750, height);
+        // As Unity's scroll view: the viewport fills it; the view, the viewport and the content have their pivots at the top.
+        RectTransform view = Ui(prefix + "ScrollView", body, 750, height, 0, height / 2);
+        RectTransform viewport = Ui(prefix + "Viewport", view, 750, height);
         var scroll = viewport.gameObject.AddComponent<ScrollController>();
         RectTransform content = Ui(prefix + "Content", viewport, 750, 2000);
+        foreach (RectTransform rt in new[] { view, viewport, content }) rt.pivot = new Vector2(0.5f, 1f);
         var group = content.gameObject.AddComponent<CanvasGroup>();
         scroll.target = content;
         scroll.viewport = scroll.hitArea = viewport;
         scroll.blockGroup = group;
-        Image bar = Img("Scrollbar", viewport, 20, height, 365, 0);
+        Image bar = Img("Scrollbar", viewport, 20, height, 365, -height / 2);
         scroll.scrollBar = bar.gameObject.AddComponent<Scrollbar>();
-        Image reload = Img("ReloadIcon", Ui("ReloadArea", viewport, 750, 0, 0, height / 2), 60, 60);
+        Image reload = Img("ReloadIcon", Ui("ReloadArea", viewport, 750, 0), 60, 60);
         reload.gameObject.AddComponent<Animator>();
         reload.gameObject.SetActive(false);
         Text nothing = TextObj("NothingFound", body, "Ничего не найдено", 600, 100);

@@ -14,10 +14,12 @@ public class ListTests
     static string Komplexes(App app) =>
         string.Join(",", app.main.komplexesList.elements.Where(e => e.gameObject.activeSelf).Select(e => e.label.text));
 
-    // The complexes page alone on the screen (the app itself always leaves it at once for the apartments).
+    // The complexes page alone on the screen (the app itself always leaves it at once for the apartments), as
+    // already shown: its show() on being enabled does not initialize the list again.
     static void ShowKomplexes(App app)
     {
         app.main.apartmentsPage.gameObject.SetActive(false);
+        app.main.komplexesPage.wantsShow = true;
         app.main.komplexesPage.gameObject.SetActive(true);
         app.Wait(0.05f);
     }
@@ -107,6 +109,7 @@ public class ListTests
         app.Do("drag 375 960 375 -300");
         app.Until(() => app.main.DATA[0] != old, 5f, "apartments reload");
         app.Until(() => app.main.status == Main.LoadingStatus.COMPLETE, 5f, "loaded");
+        app.Until(() => app.main.apartmentsList.elements[0].data == app.main.DATA[0].apartments[0], 3f, "list of the new data");
 
         app.Wait(1f);
         old = app.main.DATA[0];
@@ -223,16 +226,18 @@ public class ListTests
         app.Do("tap 375 700");
         Assert.Equal("Flat 406", app.main.selectedApartment.data.label);
 
-        app.Do("drag 375 380 375 1330");
-        Assert.True(ContentY(app, "Apartments") > 800);
-        app.Until(() => Mathf.Abs(ContentY(app, "Apartments") - 700) < 1, 3f, "bounce at the top");
+        app.Do("drag 375 380 375 2000");
+        Assert.True(ContentY(app, "Apartments") > 1500);
+        app.Until(() => Mathf.Abs(ContentY(app, "Apartments") - 1400) < 1, 3f, "bounce at the end");
+        Assert.Equal(0f, Bar(app).value, 2);
         app.Do("drag 375 960 375 -700");
-        Assert.True(ContentY(app, "Apartments") < -800);
-        app.Until(() => Mathf.Abs(ContentY(app, "Apartments") + 700) < 1, 3f, "bounce at the bottom");
+        Assert.True(ContentY(app, "Apartments") < -100);
+        app.Until(() => Mathf.Abs(ContentY(app, "Apartments")) < 1, 3f, "bounce at the start");
+        Assert.Equal(1f, Bar(app).value, 2);
 
         app.Find("ApartmentsContent").GetComponent<RectTransform>().sizeDelta = new Vector2(750, 500);
         app.Do("drag 375 500 375 800");
-        app.Until(() => Mathf.Abs(ContentY(app, "Apartments")) < 1, 3f, "short list back in the middle");
+        app.Until(() => Mathf.Abs(ContentY(app, "Apartments")) < 1, 3f, "short list back at the top");
         Assert.False(Bar(app).gameObject.activeSelf);
     }
 }

@@ -224,12 +224,12 @@ public class PartsTests
     }
 
     [Fact]
-    public void TouchAreaPassesATapToTheButtonUnderIt()
+    public void TouchAreaPassesATapToThePinUnderIt()
     {
         var app = new App();
         app.OpenApartment("Flat 401");
-        app.Do("tap 255 1277");
-        app.Until(() => app.main.vrPlan.gameObject.activeSelf, 3f, "plan page from PlanButton under the TouchArea");
+        app.Do("tap 375 667");
+        app.Until(() => app.main.vrScene.panoramaData.id == "4012", 5f, "the panorama of the pin straight ahead");
     }
 
     [Fact]

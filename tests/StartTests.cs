@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -73,6 +75,15 @@ public class StartTests
         Assert.Equal("21", Assert.Single(app.main.DATA).id);
         Assert.Equal(5, app.main.apartmentsList.elements.Length);
         Assert.Equal(app.main.noInternetActivity, app.main.noInternetImages[0].color);
+
+        // A server that takes the connection and never answers: after 20 s the cache is read all the same.
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        var late = first.Restart("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
+        late.Until(() => late.main.dataReaded, 25f, "cached data after the time-out");
+        Assert.Equal(Main.LoadingStatus.COMPLETE, late.main.status);
+        Assert.Equal(5, late.main.DATA[0].apartments.Length);
+        silent.Stop();
     }
 
     [Fact]
@@ -99,6 +110,8 @@ public class StartTests
     {
         var app = new App();
         CustomSlider intro = app.main.intro;
+        app.Until(() => intro.gameObject.activeSelf, what: "intro shown once the data is read");
+        app.Do("drag 100 667 600 667");
         app.Until(() => Time.time > 1.5f, what: "1.5 s");
         Assert.Equal(0f, intro.pageIndex);
         app.Until(() => intro.pageIndex == 1f, 5, "automatic swipe");
@@ -118,6 +131,7 @@ public class StartTests
     {
         var app = new App();
         CustomSlider intro = app.main.intro;
+        app.Until(() => intro.gameObject.activeSelf, what: "intro shown");
         CanvasGroup next = app.Get<CanvasGroup>("NextButton");
         IntroIconAnimator icon = app.Get<IntroIconAnimator>("IntroIcon");
         Vector3 Icon(float t) => Vector3.Lerp(icon.minPagePosition, icon.maxPagePosition, t);
@@ -170,7 +184,8 @@ public class StartTests
         next.Until(() => next.main.apartmentsPage.gameObject.activeSelf, what: "apartments opened by themselves");
         Assert.True(next.Get<Toggle>("Clip").isOn);
         Assert.Equal(5, next.main.apartmentsList.elements.Length);
-        next.OpenApartments();
+        Assert.False(next.main.intro.gameObject.activeSelf);
+        next.Do("call KomplexesPage show");
         Assert.True(next.main.komplexesList.elements[0].isClipOn);
         Assert.True(next.main.komplexesList.elements[0].clip.gameObject.activeSelf);
     }
@@ -206,7 +221,7 @@ public class StartTests
         app.OpenApartment("Flat 401");
         Assert.True(app.Get<Toggle>("SoundToggle").isOn);
         Assert.False(app.main.audioSource.mute);
-        app.Do("click SoundToggle");
+        app.Do("tap 675 1277");
         Assert.True(app.main.audioSource.mute);
 
         var next = app.Restart();

@@ -171,8 +171,11 @@ public class VrTests
         app.Until(() => plan.localScale.x == 1f, what: "double tap zooms back");
 
         app.Wait(0.6f);
-        app.Do("tap 375 667", "tap 375 667", "wait 0.3");
-        Assert.True(plan.localScale.x > 1.01f, "double tap: scale " + plan.localScale.x);
+        app.Do("tap 375 667", "tap 375 667");
+        app.Until(() => plan.localScale.x == 2f, 3f, "double tap zooms in");
+        app.Wait(0.6f);
+        app.Do("tap 375 667", "tap 375 667");
+        app.Until(() => plan.localScale.x == 1f, 3f, "double tap zooms back");
     }
 
     [Fact]
@@ -206,6 +209,14 @@ public class VrTests
         app.Until(() => SceneManager.GetActiveScene().name == "392 2962", what: "scene 392 2962");
         Assert.Equal("2962", app.main.vrScene.panoramaData.id);
         Assert.Equal("dummy.png", Texture(app));
+
+        app.Do("click BackButton");
+        Shows(app, app.main.apartmentsPage);
+        ClickIn(app, "Flat 392", "PlanButton");
+        Shows(app, app.main.vrPlanPreview);
+        app.Do("click PlanPin(Clone)");
+        Shown(app, "2840", "dummy.png");
+        Shows(app, app.main.vrui);
     }
 
     [Fact]
@@ -262,7 +273,7 @@ public class VrTests
     }
 
     [Fact]
-    public void VRButtonTurnsOnBothEyesAndTheVRInputAndExitTurnsThemOff()
+    public void VRModeTurnsOnBothEyesTakesATapAsAClickOfTheGazeOrTheButtonAndExitTurnsThemOff()
     {
         var app = new App();
         app.OpenApartment("Flat 401");
@@ -274,10 +285,13 @@ public class VrTests
         Assert.False(vr.groupToIgnore[0].blocksRaycasts);
         Assert.Same(vr.panoramaProgressBarVR, Loader(app).progressBar);
 
-        app.Do("click ExitVRButton");
+        app.Do("tap 600 200");
+        Shown(app, "4012", "pano2.png");
+        Assert.True(Active(app.main.vrui2));
+
+        app.Do("tap 85 1277");
         Shows(app, app.main.vrui);
         Assert.True(!vr.leftCamera.activeSelf && !vr.rightCamera.activeSelf && !vr.vrInputModule.enabled && vr.standaloneInputModule.enabled);
         Assert.True(vr.groupToIgnore[0].blocksRaycasts);
-        Assert.Equal("pano1.png", Texture(app));
     }
 }

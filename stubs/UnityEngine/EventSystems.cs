@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.EventSystems: raycasts over the UI graphics by rectangle and drawing order,
-// clicks from touch 0; plus the host's click helper (EngineHost.Click).
+// Stand-in for Unity's UnityEngine.EventSystems: raycasts over the UI graphics by rectangle and drawing order
+// (through the camera of a canvas that has one), clicks from touch 0; plus the host's click helper (EngineHost.Click).
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -50,8 +50,19 @@ namespace UnityEngine.EventSystems
             foreach (var root in SceneManager.GetActiveScene().GetRootGameObjects())
                 Collect(root.transform, true, drawn);
             for (int i = drawn.Count - 1; i >= 0; i--)
-                if (RectTransformUtility.RectangleContainsScreenPoint(drawn[i].rectTransform, eventData.position))
+                if (RectTransformUtility.RectangleContainsScreenPoint(drawn[i].rectTransform, eventData.position, CameraOf(drawn[i])))
                     raycastResults.Add(new RaycastResult { gameObject = drawn[i].gameObject });
+        }
+
+        // The worldCamera of the nearest canvas above the graphic that has one; none: the screen's own space.
+        static Camera CameraOf(Graphic g)
+        {
+            for (Transform t = g.transform; t != null; t = t.parent)
+            {
+                var canvas = t.GetComponent<Canvas>();
+                if (canvas != null && canvas.worldCamera != null) return canvas.worldCamera;
+            }
+            return null;
         }
 
         // Depth-first pre-order = drawing order; a CanvasGroup with blocksRaycasts off stops its subtree,

@@ -114,6 +114,16 @@ namespace UnityEngine
             return default(T);
         }
 
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                T found = t.gameObject.GetComponent<T>();
+                if (found != null) return found;
+            }
+            return default(T);
+        }
+
         public static GameObject Find(string name)
         {
             foreach (GameObject go in EngineHost.AllObjects())

@@ -60,16 +60,27 @@ namespace UnityEngine
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) =>
             ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var p) && rect.rect.Contains(p);
 
-        // The screen point goes along the z axis onto the rect's plane, then into its local space.
+        // Without a camera the screen point goes along the z axis onto the rect's plane (screen space = world space
+        // of the canvas); with one it is a ray from the camera through that point (Unity's default field of view,
+        // 60 degrees vertical), met with the rect's plane in front of the camera. Then into the rect's local space.
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
             localPoint = Vector2.zero;
-            Vector3 normal = rect.rotation * Vector3.forward;
-            float along = normal.z;
-            if (Mathf.Abs(along) < 1e-6f) return false;
             Vector3 origin = new Vector3(screenPoint.x, screenPoint.y, 0f);
+            Vector3 direction = Vector3.forward;
+            if (cam != null)
+            {
+                float perPixel = System.MathF.Tan(30f * Mathf.Deg2Rad) / (Screen.height / 2f);
+                origin = cam.transform.position;
+                direction = cam.transform.rotation * new Vector3((screenPoint.x - Screen.width / 2f) * perPixel,
+                    (screenPoint.y - Screen.height / 2f) * perPixel, 1f);
+            }
+            Vector3 normal = rect.rotation * Vector3.forward;
+            float along = Vector3.Dot(direction, normal);
+            if (Mathf.Abs(along) < 1e-6f) return false;
             float t = Vector3.Dot(rect.position - origin, normal) / along;
-            localPoint = rect.InverseTransformPoint(origin + Vector3.forward * t);
+            if (cam != null && t < 0f) return false;
+            localPoint = rect.InverseTransformPoint(origin + direction * t);
             return true;
         }
     }

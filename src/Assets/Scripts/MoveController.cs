@@ -102,6 +102,7 @@ public class MoveController : MonoBehaviour
     Quaternion rotateSpeedOld;
 
     float doubleTapTimeStart;
+    bool doubleTapZooming;
     float doubleTapTimeEnd = float.MinValue;
 
     [Header("DOUBLE TAP")]
@@ -193,6 +194,7 @@ public class MoveController : MonoBehaviour
 
     void OnDisable()
     {
+        doubleTapZooming = false;
         if (OnDisableEvent != null)
             OnDisableEvent.Invoke();
     }
@@ -273,6 +275,7 @@ public class MoveController : MonoBehaviour
         startScaleOffset -= target.anchoredPosition;
         startPosition = doubleTapPosition;
 
+        doubleTapZooming = true;
         float antiScale = 1f / startTargetScale.x;
 
         float t = 0f;
@@ -294,6 +297,7 @@ public class MoveController : MonoBehaviour
                 invalidateOffset();
                 invalidateScale();
                 invalidateRotation();
+                doubleTapZooming = false;
                 yield break;
             }
             yield return null;
@@ -331,6 +335,7 @@ public class MoveController : MonoBehaviour
 
                 touchCount = Input.touchCount;
                 StopCoroutine("doubleTapZoomLoop");
+                doubleTapZooming = false;
                 if (touchCount > 1)
                 {
                     Vector2 sp = (p1 + p2) * 0.5f;
@@ -405,7 +410,7 @@ public class MoveController : MonoBehaviour
                     StartCoroutine("doubleTapZoomLoop");
                 }
             }
-            else
+            else if (!doubleTapZooming)
             {
                 invalidateOffset(false);
                 invalidateScale(false);

@@ -528,6 +528,7 @@ public class CustomSlider : MonoBehaviour
     {
         magnitPage = i;
         useMagnit = true;
+        direction = OVERSWIPE_DIRECTION.WANTS_HOLD;
     }
 
     // перейти на предыдущую страницу

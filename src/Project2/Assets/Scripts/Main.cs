@@ -451,6 +451,7 @@ public class Main : MonoBehaviour
 
     public IEnumerator loadDataCacheLoop(string url)
     {
+        errorType = ErrorType.NONE;
         if(headers != null)
         {
             Array.Clear(headers, 0, headers.Length);
@@ -728,11 +729,8 @@ public class Main : MonoBehaviour
 
     public void displayClipState()
     {
-        if (PlayerPrefs.HasKey(CLIP))
-        {
-            var clip = PlayerPrefs.GetString(CLIP);
-            displayAppartmentState(clip.Split('_')[0]);
-        }
+        var clip = PlayerPrefs.HasKey(CLIP) ? PlayerPrefs.GetString(CLIP) : string.Empty;
+        displayAppartmentState(clip.Split('_')[0]);
     }
 
     public void displayAppartmentState(string appId)

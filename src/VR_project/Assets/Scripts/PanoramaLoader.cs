@@ -27,6 +27,7 @@ public class PanoramaLoader : MonoBehaviour {
 
     public ButtonEvent errorButtonEvent;
 	public bool waitingEnabledToLoadPanorama;
+	bool waitingCrypt = true;
 
 	[Header("OTHER PROPERTIES")]
 	public float hideSpeed = 3;
@@ -61,7 +62,7 @@ public class PanoramaLoader : MonoBehaviour {
 	void OnEnable() {
 		if(waitingEnabledToLoadPanorama) {
 			waitingEnabledToLoadPanorama = false;
-			StartCoroutine(loadPanoramaLoop());
+			StartCoroutine(loadPanoramaLoop(waitingCrypt));
 		}
 	}
 
@@ -73,6 +74,7 @@ public class PanoramaLoader : MonoBehaviour {
 		if(!gameObject.activeInHierarchy) {
 			Debug.Log("--PanoramaLoader-- loadPanorama() object is inactive.");
 			waitingEnabledToLoadPanorama = true;
+			waitingCrypt = crypt;
 		}
 		else {
 			StartCoroutine(loadPanoramaLoop(crypt));
