@@ -146,7 +146,9 @@ public static class MainScene
         RectTransform panoPin = Ui("PanoramaPin", prefabs, 100, 100);
         panoPin.localScale = Vector3.one * 0.005f;
         var pc = panoPin.gameObject.AddComponent<PinController>();
-        panoPin.gameObject.AddComponent<Canvas>().worldCamera = vrScene.dummyCamera.GetComponent<Camera>();
+        var panoPinCanvas = panoPin.gameObject.AddComponent<Canvas>();
+        panoPinCanvas.renderMode = RenderMode.WorldSpace;
+        panoPinCanvas.worldCamera = vrScene.dummyCamera.GetComponent<Camera>();
         pc.canvasGroup = panoPin.gameObject.AddComponent<CanvasGroup>();
         Image pinButton = Img("PinButton", panoPin, 100, 100);
         pc.pinButton = pinButton.gameObject.AddComponent<Button>();

@@ -99,6 +99,7 @@ public class SoundLoader : MonoBehaviour
 				status = LoadingStatus.ERROR;
 				errorType = ErrorType.IO;
 				fillHeaders(www.responseHeaders);
+				www.Dispose();
 			}
 			else
 			{
@@ -106,6 +107,7 @@ public class SoundLoader : MonoBehaviour
 				errorType = ErrorType.NONE;
 				fillHeaders(www.responseHeaders);
 				soundClip = www.audioClip;
+				www.Dispose();
 				if (audioSource != null)
 				{
 					audioSource.clip = soundClip;
@@ -151,6 +153,7 @@ public class SoundLoader : MonoBehaviour
 			}
 			status = LoadingStatus.ERROR;
 			fillHeaders(wwwInternet.responseHeaders);
+			wwwInternet.Dispose();
 			if (httpCode == 0)
 				errorType = ErrorType.IO;
 			else
@@ -177,6 +180,7 @@ public class SoundLoader : MonoBehaviour
 		Debug.Log("Save on disc " + url);
 
 		soundClip = wwwInternet.audioClip;
+		wwwInternet.Dispose();
 		if (audioSource != null)
 		{
 			audioSource.clip = soundClip;

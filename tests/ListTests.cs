@@ -96,6 +96,10 @@ public class ListTests
         ShowKomplexes(app);
         app.Do("type Search street");
         app.Until(() => Komplexes(app) == "Park House" && !nothing.activeSelf, 2f, "address found");
+
+        app.main.komplexesList.initialize(new Main.KomplexData[0], true);
+        Assert.Empty(app.main.komplexesList.elements);
+        Assert.True(nothing.activeSelf);
     }
 
     [Fact]

@@ -135,7 +135,7 @@ public class PartsTests
     [Fact]
     public void KKeySavesAScreenshotAndEscapeQuits()
     {
-        string shot = "E:/Screens/" + Application.productName + "_Screen_1.png";
+        string shot = "E:/Screens/" + Application.productName + "/Screen_1.png";
         bool hadFolder = Directory.Exists("E:");
         var app = new App();
         app.Wait(0.1f);
@@ -204,6 +204,15 @@ public class PartsTests
         Assert.True(message.activeSelf);
         app.Do("click Close");
         Assert.False(message.activeSelf);
+
+        var behaviour = message.GetComponent<SimpleBehaviour>();
+        behaviour.on();
+        behaviour.enabled = false;
+        Assert.True(message.activeSelf, "disabling the component alone keeps the message");
+        behaviour.enabled = true;
+        behaviour.offOnOff = true;
+        behaviour.enabled = false;
+        Assert.False(message.activeSelf, "offOnOff: disabling the component hides the message");
     }
 
     [Fact]

@@ -110,6 +110,8 @@ public class StartTests
     {
         var app = new App();
         CustomSlider intro = app.main.intro;
+        CanvasGroup other = new GameObject("Other").AddComponent<CanvasGroup>();
+        intro.otherGroups = new[] { other };
         app.Until(() => intro.gameObject.activeSelf, what: "intro shown once the data is read");
         app.Do("drag 100 667 600 667");
         app.Until(() => Time.time > 1.5f, what: "1.5 s");
@@ -119,8 +121,10 @@ public class StartTests
 
         app.Do("drag 600 667 100 667");
         app.Until(() => intro.pageIndex == 2f, 3, "swipe to the last page");
+        Assert.Equal(0f, other.alpha);
         app.Do("click NextButton");
         Assert.False(intro.gameObject.activeSelf);
+        Assert.Equal(1f, other.alpha);
         app.Until(() => app.main.apartmentsPage.gameObject.activeSelf, what: "apartments page");
         Assert.Single(app.main.komplexesList.elements);
         Assert.Equal(5, app.main.apartmentsList.elements.Length);

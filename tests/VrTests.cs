@@ -43,6 +43,22 @@ public class VrTests
 
     static float Angle(Transform t) => Quaternion.Angle(Quaternion.identity, t.localRotation);
 
+    // A drag by one finger from the screen's centre, faster and faster, down (-1) or up (1): how far the target
+    // goes on that way after the finger lifts.
+    static float Glide(App app, RectTransform target, int direction)
+    {
+        app.Wait(0.6f);
+        for (int i = 0; i <= 10; i++)
+        {
+            EngineHost.SetTouches(new Vector2(375, 667 + direction * 4 * i * i));
+            EngineHost.Frame();
+        }
+        float y = target.anchoredPosition.y;
+        EngineHost.SetTouches();
+        app.Wait(0.2f);
+        return (target.anchoredPosition.y - y) * direction;
+    }
+
     [Fact]
     public void OpeningAnApartmentShowsItsFirstPanoramaWithPinsAndSound()
     {
@@ -166,6 +182,10 @@ public class VrTests
         float y = rect.anchoredPosition.y;
         app.Do("drag 375 700 375 500");
         Assert.True(rect.anchoredPosition.y < y - 100, "drag: y " + y + " -> " + rect.anchoredPosition.y);
+        Assert.True(Glide(app, rect, -1) > 4f, "glides on after the drag");
+        MoveController move = app.Get<MoveController>("PlanViewport");
+        move.blockGroup = null;
+        Assert.True(Glide(app, rect, 1) > 4f, "glides on without the optional block group");
 
         app.Do("tap 375 667", "tap 375 667");
         app.Until(() => plan.localScale.x == 1f, what: "double tap zooms back");
@@ -176,6 +196,11 @@ public class VrTests
         app.Wait(0.6f);
         app.Do("tap 375 667", "tap 375 667");
         app.Until(() => plan.localScale.x == 1f, 3f, "double tap zooms back");
+
+        // Turned slightly clockwise by two fingers, the plan keeps that angle within the default limits.
+        move.canRotate = true;
+        app.Do("drag 300 667 300 677 450 667 450 657", "wait 0.3");
+        Assert.InRange(Mathf.DeltaAngle(0f, plan.localRotation.eulerAngles.z), -20f, -2f);
     }
 
     [Fact]

@@ -26,7 +26,7 @@ public class ScreenCapture : MonoBehaviour
         {
 
             counter++;
-            Application.CaptureScreenshot(path + "_Screen_" + counter + ".png");
+            Application.CaptureScreenshot(path + "/Screen_" + counter + ".png");
         }
     }
 }

@@ -26,7 +26,7 @@ namespace UnityEngine
             height = size.y;
         }
 
-        public byte[] EncodeToJPG() => data;
+        public byte[] EncodeToPNG() => data;
 
         // Width and height from a PNG's IHDR or a JPEG's SOFn marker; 8 x 8 when neither.
         static (int x, int y) ImageSize(byte[] b)

@@ -54,13 +54,14 @@ namespace UnityEngine.EventSystems
                     raycastResults.Add(new RaycastResult { gameObject = drawn[i].gameObject });
         }
 
-        // The worldCamera of the nearest canvas above the graphic that has one; none: the screen's own space.
+        // The worldCamera of the nearest canvas above the graphic that is not a screen overlay and has one;
+        // none: the screen's own space.
         static Camera CameraOf(Graphic g)
         {
             for (Transform t = g.transform; t != null; t = t.parent)
             {
                 var canvas = t.GetComponent<Canvas>();
-                if (canvas != null && canvas.worldCamera != null) return canvas.worldCamera;
+                if (canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay && canvas.worldCamera != null) return canvas.worldCamera;
             }
             return null;
         }

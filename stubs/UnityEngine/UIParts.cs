@@ -21,10 +21,13 @@ namespace UnityEngine
         public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
     }
 
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
     public class Canvas : Behaviour
     {
         [SerializeField] Camera m_WorldCamera;
         public Camera worldCamera { get => m_WorldCamera; set => m_WorldCamera = value; }
+        public RenderMode renderMode { get; set; }
     }
 
     public class Animator : Behaviour

@@ -457,18 +457,18 @@ public class MoveController : MonoBehaviour
 
             if (touchCount != 0)
             {
-                if (offset.magnitude > blockThreshold)
+                if (offset.magnitude > blockThreshold && blockGroup != null)
                     blockGroup.interactable = false;
             }
             else
             {
-                if (posSpeed.magnitude < 1f)
+                if (posSpeed.magnitude < 1f && blockGroup != null)
                     blockGroup.interactable = true;
             }
 
             if (inertiaPosition && touchCount != 0)
             {
-                if (posSpeed.magnitude < posSpeedOld.magnitude)
+                if ((target.anchoredPosition - posSpeedOld).magnitude < posSpeed.magnitude)
                     posSpeed = Vector2.Lerp(posSpeed, (target.anchoredPosition - posSpeedOld), inertiaSpeedLessValue + getLerpFPSDelta(inertiaSpeedLessValue, 0.16f));
                 else
                     posSpeed = Vector2.Lerp(posSpeed, (target.anchoredPosition - posSpeedOld), inertiaSpeedMoreValue + getLerpFPSDelta(inertiaSpeedMoreValue, 0.16f));
@@ -739,10 +739,10 @@ public class MoveController : MonoBehaviour
 
             if (minMaxRotation && minAngle <= maxAngle)
             {
-                if (target.transform.localRotation.eulerAngles.z < minAngle)
+                if (Mathf.DeltaAngle(0f, target.transform.localRotation.eulerAngles.z) < minAngle)
                     target.transform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, minAngle));
                 else
-                   if (target.transform.localRotation.eulerAngles.z > maxAngle)
+                   if (Mathf.DeltaAngle(0f, target.transform.localRotation.eulerAngles.z) > maxAngle)
                     target.transform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, maxAngle));
             }
         }  

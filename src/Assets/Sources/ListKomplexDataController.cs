@@ -207,6 +207,10 @@ public class ListKomplexDataController : MonoBehaviour
 
 		nothingObject.gameObject.SetActive(!anyVisible);
 
+		if (elements.Length == 0)
+		{
+			return;
+		}
 		Main.instance.selectedKomplex = elements[0];
 		Main.instance.clickOnKomplex();
 	}

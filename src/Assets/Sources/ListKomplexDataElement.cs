@@ -43,6 +43,8 @@ public class ListKomplexDataElement : MonoBehaviour
 	{
 		if (data == null)
 		{
+			loadCall = false;
+			imageLoader.clear();
 			imageLoader.url = null;
 			label.text = string.Empty;
 			label2.text = string.Empty;

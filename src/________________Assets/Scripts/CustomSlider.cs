@@ -129,7 +129,7 @@ public class CustomSlider : MonoBehaviour
     // статический метод для быстрого анимирования скоростей! с поправкой на Time.deltaTime, чтобы работало на разных частотах
     // несколько раз вычисляет значение как будто это видно на разных ФПС ("воронка вероятностей")
     // power - трудно объяснить - процент доли от разницы / за один кадр при 60 кадр/сек. значит, если тебе она равна 1 при ФПС = 60, то ФПС = 120, то для анимации замени на 0.5. Чтобы заменять дельта-тайм.
-    public static float getLerpFPSDelta(float power, float fixedDeltaTime = 0.16f)
+    public static float getLerpFPSDelta(float power, float fixedDeltaTime = 0.016f)
     {
         float value = 0f;
         float deltaValue = 0f;
@@ -169,6 +169,10 @@ public class CustomSlider : MonoBehaviour
         {
             if (gameObject.activeSelf)
             {
+                for (int i = 0; i < otherGroups.Length; i++)
+                {
+                    otherGroups[i].alpha = 1f;
+                }
                 gameObject.SetActive(false);
                 wantsHide = false;
                 wantsShow = false;
@@ -698,7 +702,7 @@ public class CustomSlider : MonoBehaviour
             }
             else // появление
             {
-                if (useExitPage && Mathf.Floor(pageIndex) == pages.Length - 1)
+                if (useExitPage && pageIndex > pages.Length - 1)
                 {
                     return;
                 }

@@ -217,10 +217,12 @@ public class ImageLoader : MonoBehaviour
                 {
                     Debug.Log("Error from FileCache");
                     if (TRACE_LOADINGS) loadingAlgoritmTrace.Add((loadingAlgoritmTrace.Count + 1) + " Error from FileCache (" + www.error + ") " + url);
+                    www.Dispose();
                 }
                 else
                 {
                     target.texture = www.texture;
+                    www.Dispose();
 
                     Resources.UnloadUnusedAssets();
 
@@ -283,6 +285,7 @@ public class ImageLoader : MonoBehaviour
                     }
                 }
             }
+            wwwInternet.Dispose();
         }
         else
         {
@@ -295,6 +298,7 @@ public class ImageLoader : MonoBehaviour
 
 
             saveOnDisc(url, wwwInternet);
+            wwwInternet.Dispose();
 
             if (imageCache == null)
             {

@@ -481,7 +481,6 @@ public class Main : MonoBehaviour
                         #if LOG_ON
                         Debug.Log("Error fillHeaders(www.responseHeaders) -> " + e.Message);
                         #endif
-                        www.Dispose();
                     }
 
 					if (startState)
@@ -500,6 +499,7 @@ public class Main : MonoBehaviour
                 status = LoadingStatus.ERROR;
                 errorType = ErrorType.IO;
                 fillHeaders(www.responseHeaders);
+                www.Dispose();
 				if (startState)
                 {
 					startState = false;
@@ -514,8 +514,16 @@ public class Main : MonoBehaviour
                 fillHeaders(www.responseHeaders);
 
                 readData(www.text);
-                initializeData();
-                dataReaded = true;
+                www.Dispose();
+                if (errorType == ErrorType.NONE)
+                {
+                    initializeData();
+                    dataReaded = true;
+                }
+                else
+                {
+                    status = LoadingStatus.ERROR;
+                }
 
 				if (startState)
                 {
@@ -583,6 +591,7 @@ public class Main : MonoBehaviour
                     Debug.Log("loading data TIME_TOO_LONG > 15 sec " + e.Message);
                     #endif
                 }
+                www.Dispose();
 
                 if (debugText != null)
                 {
@@ -602,6 +611,7 @@ public class Main : MonoBehaviour
         {
             status = LoadingStatus.ERROR;
             fillHeaders(www.responseHeaders);
+            www.Dispose();
             if (httpCode == 0)
             {
                 errorType = ErrorType.IO;
@@ -628,13 +638,21 @@ public class Main : MonoBehaviour
 
             status = LoadingStatus.COMPLETE;
             fillHeaders(www.responseHeaders);
-            saveOnDisc(dataURL, www);
 
             var loadTime = getElapsedTime(startTime);
             startTime.Reset();
             startTime.Start();
 
             readData(www.text);
+            if (errorType == ErrorType.NONE)
+            {
+                saveOnDisc(dataURL, www);
+            }
+            else
+            {
+                status = LoadingStatus.ERROR;
+            }
+            www.Dispose();
 
             var readTime = getElapsedTime(startTime);
             if (debugText != null)
@@ -646,8 +664,11 @@ public class Main : MonoBehaviour
             startTime.Reset();
             startTime.Start();
 
-            initializeData();
-            dataReaded = true;
+            if (status == LoadingStatus.COMPLETE)
+            {
+                initializeData();
+                dataReaded = true;
+            }
 
             if (debugText != null)
             {
@@ -1063,6 +1084,7 @@ public class Main : MonoBehaviour
             
         }
 		}
+		System.Array.Resize<KomplexData>(ref this.DATA, 0);
 	}
     string SavePres(int room)
     {
@@ -1082,13 +1104,14 @@ public class Main : MonoBehaviour
             {
                 Directory.CreateDirectory(Application.persistentDataPath + "/images");
             }
-            File.WriteAllBytes(Application.persistentDataPath + "/images/" + url, Pres.EncodeToJPG());
+            File.WriteAllBytes(Application.persistentDataPath + "/images/" + url, Pres.EncodeToPNG());
             UnityEngine.Debug.Log("Writed");
         }
         else
         {
             UnityEngine.Debug.Log("Error:" + www.error);
         }
+        www.Dispose();
     }
     #endregion //JSON_READ_DATA
 

@@ -70,7 +70,7 @@ public class PanoramaLoader : MonoBehaviour {
 		if(status == LoadingStatus.LOADING) {
 			return;
 		}
-		StopCoroutine(loadPanoramaLoop(crypt));
+		StopAllCoroutines();
 		if(!gameObject.activeInHierarchy) {
 			Debug.Log("--PanoramaLoader-- loadPanorama() object is inactive.");
 			waitingEnabledToLoadPanorama = true;
@@ -244,12 +244,14 @@ public class PanoramaLoader : MonoBehaviour {
 				status = LoadingStatus.ERROR;
 				errorType = ErrorType.IO;
 				fillHeaders(www.responseHeaders);
+				www.Dispose();
 			}
 			else {
 				status = LoadingStatus.COMPLETE;
 				errorType = ErrorType.NONE;
 				fillHeaders(www.responseHeaders);
 				material.mainTexture = www.textureNonReadable;
+				www.Dispose();
 
 				Resources.UnloadUnusedAssets();
 
@@ -272,6 +274,15 @@ public class PanoramaLoader : MonoBehaviour {
 			if(tInternet > 0) {
 				updateProgressbar(wwwInternet.progress,true);
 			}
+			if(tInternet > 120) {
+				updateProgressbar(0,false);
+				status = LoadingStatus.ERROR;
+				errorType = ErrorType.TIME_TOO_LONG;
+				wwwInternet.Dispose();
+				material.mainTexture = defaultPanorama;
+				unlockPins(true);
+				yield break;
+			}
 			yield return null;
 		}
 		
@@ -281,6 +292,7 @@ public class PanoramaLoader : MonoBehaviour {
 
 			status = LoadingStatus.ERROR;
 			fillHeaders(wwwInternet.responseHeaders);
+			wwwInternet.Dispose();
 			if(httpCode == 0) {
 				errorType = ErrorType.IO;
 			}
@@ -306,7 +318,8 @@ public class PanoramaLoader : MonoBehaviour {
 		fillHeaders(wwwInternet.responseHeaders);
 		material.mainTexture = wwwInternet.textureNonReadable;
 		material.mainTexture.filterMode = FilterMode.Bilinear;
-		saveOnDisc(url,wwwInternet);
+		saveOnDisc(url,wwwInternet,crypt);
+		wwwInternet.Dispose();
 
 		Resources.UnloadUnusedAssets();
 
@@ -392,8 +405,8 @@ public class PanoramaLoader : MonoBehaviour {
 		}
 	}
 
-	public bool saveOnDisc(string url, WWW www) {
-		string path = urlToPath(url);
+	public bool saveOnDisc(string url, WWW www, bool crypt = true) {
+		string path = urlToPath(url,crypt);
 		string directory = urlToDirectory(url);
 		
 		// Create Images directory

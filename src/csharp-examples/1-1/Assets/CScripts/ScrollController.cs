@@ -368,13 +368,16 @@ public class ScrollController : MonoBehaviour {
 
         }
 
+        if (target == null)
+            return;
+
         currentSpeed        = (target.anchoredPosition - this.oldPosition).magnitude;
         this.oldPosition    = target.anchoredPosition;
 
         if (currentSpeed > 0.0f && OnScroll != null)
             OnScroll.Invoke ();
 
-        if (scrollBar != null) {
+        if (scrollBar != null && viewport != null) {
             scrollBar.value = 1 - target.anchoredPosition.y / (target.rect.height - viewport.rect.height);
             scrollBar.size = Mathf.Max(0.05f, viewport.rect.height / target.rect.height);
             if (scrollBar.size > 0.9f) {

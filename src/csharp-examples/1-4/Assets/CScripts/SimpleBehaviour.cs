@@ -8,7 +8,8 @@ public class SimpleBehaviour : MonoBehaviour {
 	}
 	
     void OnDisable() {
-        off();
+        if (offOnOff && gameObject.activeInHierarchy)
+            off();
     }
 
     public void off() {
