@@ -13,7 +13,7 @@ public class VRCamera : MonoBehaviour {
 
     void Update()
     {
-        Quaternion a = Input.gyro.attitude;
-        transform.localRotation = new Quaternion(a.x, a.y, -a.z, -a.w);
+        Quaternion attitude = Input.gyro.attitude;
+        transform.localRotation = new Quaternion(attitude.x, attitude.y, -attitude.z, -attitude.w);
     }
 }

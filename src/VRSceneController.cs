@@ -32,7 +32,7 @@ public class VRSceneController : MonoBehaviour {
     public GameObject[] messages;
     public AnimationCurve fixCurve;
     public bool needGotoFirstPanorama;
-    private string __scene;
+    private string sceneName;
     // ----------------------------------------------------------------
     void Start()
     {
@@ -63,18 +63,18 @@ public class VRSceneController : MonoBehaviour {
         {
             Main.instance.gyroToggle.interactable = true;
             Main.instance.gyroToggle.onValueChanged.RemoveListener(OnGyroToggle);
-            var te = Main.instance.gyroToggle.GetComponent<ToggleEvents>();
+            var toggleEvents = Main.instance.gyroToggle.GetComponent<ToggleEvents>();
             var isOn = true;
             if (PlayerPrefs.HasKey("GYRO"))
             {
                 isOn = PlayerPrefs.GetInt("GYRO") == 1 ? true : false;
             }
-            if (te != null)
+            if (toggleEvents != null)
             {
                 if (isOn)
-                    te.OnSelected.Invoke();
+                    toggleEvents.OnSelected.Invoke();
                 else
-                    te.OnDeSelected.Invoke();
+                    toggleEvents.OnDeSelected.Invoke();
             }
             Main.instance.gyroToggle.isOn = isOn;
             Main.instance.gyroToggle.onValueChanged.AddListener(OnGyroToggle);
@@ -84,10 +84,10 @@ public class VRSceneController : MonoBehaviour {
         {
             Main.instance.gyroToggle.interactable = false;
             Main.instance.gyroToggle.onValueChanged.RemoveListener(OnGyroToggle);
-            var te = Main.instance.gyroToggle.GetComponent<ToggleEvents>();
-            if (te != null)
+            var toggleEvents = Main.instance.gyroToggle.GetComponent<ToggleEvents>();
+            if (toggleEvents != null)
             {
-                te.OnDeSelected.Invoke();
+                toggleEvents.OnDeSelected.Invoke();
             }
             Main.instance.gyroToggle.isOn = false;
             return false;
@@ -221,25 +221,25 @@ public class VRSceneController : MonoBehaviour {
             if (SystemInfo.maxTextureSize > 4096) qualityPostfix = "_8k";//_8k or empty string
             if (data.id == "392" && needPanoramaData.id == "2840")
             {
-                __scene = data.id + " " + needPanoramaData.id;
+                sceneName = data.id + " " + needPanoramaData.id;
                 panoramaLoader.url = "dummy.png";
                 showProgressBar = false;
             }
             else if (data.id == "392" && (needPanoramaData.id == "2962" || needPanoramaData.id == "2963"))
             {
-                __scene = data.id + " " + "2962";
+                sceneName = data.id + " " + "2962";
                 panoramaLoader.url = "dummy.png";
                 showProgressBar = false;
             }
             else if (data.id == "394" && needPanoramaData.id == "2837")
             {
-                __scene = data.id + " " + needPanoramaData.id;
+                sceneName = data.id + " " + needPanoramaData.id;
                 panoramaLoader.url = "dummy.png";
                 showProgressBar = false;
             }
             else
             {
-                __scene = "000";
+                sceneName = "000";
                 panoramaLoader.url = Main.getUrlFromImageId(needPanoramaData.imageid, true);
                 showProgressBar = true;
             }
@@ -260,16 +260,16 @@ public class VRSceneController : MonoBehaviour {
     }
     private void PreScene()
     {
-        GameObject hack;
-        hack = GameObject.Find("PanoramaCube");
-        if (hack != null )
+        GameObject panoramaCube;
+        panoramaCube = GameObject.Find("PanoramaCube");
+        if (panoramaCube != null )
         {
-            Destroy(hack);
+            Destroy(panoramaCube);
         }
     }
     private void loadScene()
     {
-        SceneManager.LoadSceneAsync(__scene);
+        SceneManager.LoadSceneAsync(sceneName);
     }
     // ----------------------------------------------------------------
     // ----------------------------------------------------------------

@@ -21,21 +21,21 @@ public class ReusableListKomplexDataController : MonoBehaviour {
 	}
 
 	public void performInitializing() {
-		int rearr = Mathf.Min(elementsData.Length,maximumReusableElements);
+		int reusableCount = Mathf.Min(elementsData.Length,maximumReusableElements);
 		content.sizeDelta = new Vector2(content.sizeDelta.x,elementsData.Length * elementSize);
 		if(reusableElements == null) {
-			reusableElements = new ListKomplexDataElement[rearr];
+			reusableElements = new ListKomplexDataElement[reusableCount];
 		}
-		else if(reusableElements.Length != rearr) {
-			if(rearr < reusableElements.Length) {
-				int maxlen = reusableElements.Length - 1;
-				for(int i = maxlen; i >= rearr; i--) {
+		else if(reusableElements.Length != reusableCount) {
+			if(reusableCount < reusableElements.Length) {
+				int lastIndex = reusableElements.Length - 1;
+				for(int i = lastIndex; i >= reusableCount; i--) {
 					if(reusableElements[i] != null) {
 						Destroy(reusableElements[i].gameObject);
 					}
 				}
 			}
-			System.Array.Resize(ref reusableElements,rearr);
+			System.Array.Resize(ref reusableElements,reusableCount);
 		}
 		for(int i = 0; i < reusableElements.Length; i++) {
 			if(reusableElements[i] == null) {
@@ -79,16 +79,16 @@ public class ReusableListKomplexDataController : MonoBehaviour {
 		int minIndex = Mathf.Min(Mathf.FloorToInt(Mathf.Max(0,position)/ elementSize),Mathf.Max(0,elementsLength - reusableLength));
 		int maxIndex = Mathf.Min((minIndex) + reusableLength - 1, elementsLength - 1);
 
-		int together = 0;
+		int reusableIndex = 0;
 		for(int i = minIndex; i <= maxIndex; i++) {
-			together = i % reusableLength;
-			if(reusableElements[together].data != elementsData[i]) {
-				reusableElements[together].initData(elementsData[i]);
+			reusableIndex = i % reusableLength;
+			if(reusableElements[reusableIndex].data != elementsData[i]) {
+				reusableElements[reusableIndex].initData(elementsData[i]);
 			}
-			if(!reusableElements[together].gameObject.activeSelf) {
-				reusableElements[together].gameObject.SetActive(true);
+			if(!reusableElements[reusableIndex].gameObject.activeSelf) {
+				reusableElements[reusableIndex].gameObject.SetActive(true);
 			}
-			reusableElements[together].transform.localPosition = new Vector3(reusableElements[together].transform.localPosition.x,-i * elementSize,reusableElements[together].transform.localPosition.z);
+			reusableElements[reusableIndex].transform.localPosition = new Vector3(reusableElements[reusableIndex].transform.localPosition.x,-i * elementSize,reusableElements[reusableIndex].transform.localPosition.z);
 		}
 		if(reusableLength > elementsLength) {
 			for(int i = elementsLength;i < reusableLength;i ++) {

@@ -104,10 +104,10 @@ public class FingerEulerController : MonoBehaviour
                                      testSpeed, (inertiaLessSpeed + ScrollController.getLerpFPSDelta(inertiaLessSpeed, 0.016f)));
             }
 
-            string debugMessage2 = "Vertical axis is not on ZY plane. X = " + transform.up.x.ToString("f2");
+            string debugMessage = "Vertical axis is not on ZY plane. X = " + transform.up.x.ToString("f2");
             if (Mathf.Abs(transform.up.x) > 0.01f)
             {
-                Debug.Log(debugMessage2);
+                Debug.Log(debugMessage);
             }
         }
         else

@@ -915,12 +915,12 @@ public class Main : MonoBehaviour
 	        if (complexes[u]["items"].AsArray != null)
 	        {
 	            this.DATA[index].apartments = new ApartmentData[complexes[u]["items"].AsArray.Count];
-	            var k = this.DATA[index];
+	            var komplex = this.DATA[index];
 	            var apartments = complexes[u]["items"].AsArray;
 
-	            for (int j = 0; j < k.apartments.Length; ++j)
+	            for (int j = 0; j < komplex.apartments.Length; ++j)
 	            {
-	                k.apartments[j] = new ApartmentData()
+	                komplex.apartments[j] = new ApartmentData()
 	                {
 	                    id = (string)apartments[j]["id"],
 	                    label = apartments[j]["label"].Value,
@@ -932,10 +932,10 @@ public class Main : MonoBehaviour
 	                    soundId = (string)apartments[j]["sound"],
 	                    imageId = (string)apartments[j]["image"]
 	                };
-	                k.apartments[j].section = k.apartments[j].section.Trim();
+	                komplex.apartments[j].section = komplex.apartments[j].section.Trim();
 
 
-	                var l = k.apartments[j];
+	                var apartment = komplex.apartments[j];
 
 	                var items = apartments[j]["items"].AsArray;
 
@@ -949,7 +949,7 @@ public class Main : MonoBehaviour
 
 	                        if (items[n]["type"].AsInt == 2)
 	                        {
-	                            l.plan = new PlanData()
+	                            apartment.plan = new PlanData()
 	                            {
 	                                soundId = (string)items[n]["sound"],
 	                                imageid = (string)items[n]["image"]
@@ -958,11 +958,11 @@ public class Main : MonoBehaviour
 
 	                            if (items[n]["pins"].AsArray != null)
 	                            {
-	                                l.plan.pins = new PinData[items[n]["pins"].Count];
+	                                apartment.plan.pins = new PinData[items[n]["pins"].Count];
 
-	                                for (int o = 0; o < l.plan.pins.Length; ++o)
+	                                for (int o = 0; o < apartment.plan.pins.Length; ++o)
 	                                {
-	                                    l.plan.pins[o] = new PinData()
+	                                    apartment.plan.pins[o] = new PinData()
 	                                    {
 	                                        id = (string)items[n]["pins"][o]["id"],
 	                                        x = items[n]["pins"][o]["x"].AsFloat,
@@ -972,7 +972,7 @@ public class Main : MonoBehaviour
 	                                    };
 
 
-	                                    var imageId = l.plan.pins[o].imageId;
+	                                    var imageId = apartment.plan.pins[o].imageId;
 	                                    int t;
 	                                    if (int.TryParse(imageId, out t))
 	                                    {
@@ -982,7 +982,7 @@ public class Main : MonoBehaviour
 	                                                items[j2]["type"].AsInt == 3
 	                                            )
 	                                            {
-	                                                l.plan.pins[o].imageId = (string)items[j2]["image"];
+	                                                apartment.plan.pins[o].imageId = (string)items[j2]["image"];
 	                                                break;
 	                                            }
 	                                        }
@@ -992,7 +992,7 @@ public class Main : MonoBehaviour
 	                            }
 	                            else
 	                            {
-	                                l.plan.pins = new PinData[0];
+	                                apartment.plan.pins = new PinData[0];
 	                            }
 
 	                        }
@@ -1007,7 +1007,7 @@ public class Main : MonoBehaviour
 	                                soundId = (string)items[n]["sound"],
 	                                imageid = (string)items[n]["image"]
 	                            };
-	                            if (l.id == "392")
+	                            if (apartment.id == "392")
 	                            {
 	                                if (pdata.id == "2840")
 	                                {
@@ -1024,7 +1024,7 @@ public class Main : MonoBehaviour
 	                            }
 	                            else
 	                            {
-	                                if (l.id == "394" && pdata.id == "2837")
+	                                if (apartment.id == "394" && pdata.id == "2837")
 	                                {
 	                                    SavePres(3);
 	                                }
@@ -1074,8 +1074,8 @@ public class Main : MonoBehaviour
 	                }
 
 
-	                l.panorams = panoramas.ToArray();
-	                Debug.Log("apartment.panorams = " + l.panorams);
+	                apartment.panorams = panoramas.ToArray();
+	                Debug.Log("apartment.panorams = " + apartment.panorams);
 	            }
 
 
@@ -1098,13 +1098,13 @@ public class Main : MonoBehaviour
         while (!www.isDone) { yield return null; }
         if (www.error == null)
         {
-            Texture2D Pres = www.texture;
-            Debug.Log("HostB:" + Pres);
+            Texture2D texture = www.texture;
+            Debug.Log("HostB:" + texture);
             if (!Directory.Exists(Application.persistentDataPath + "/images"))
             {
                 Directory.CreateDirectory(Application.persistentDataPath + "/images");
             }
-            File.WriteAllBytes(Application.persistentDataPath + "/images/" + url, Pres.EncodeToPNG());
+            File.WriteAllBytes(Application.persistentDataPath + "/images/" + url, texture.EncodeToPNG());
             UnityEngine.Debug.Log("Writed");
         }
         else

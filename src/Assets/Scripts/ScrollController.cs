@@ -252,8 +252,8 @@ public class ScrollController : MonoBehaviour {
 
         if (target != null && canPosition) {
             float
-                PE = (1 - inertiaPosValue),
-                PD = getLerpFPSDelta (PE, 0.016f);
+                inertiaFrameValue = (1 - inertiaPosValue),
+                lerpFPSDelta = getLerpFPSDelta (inertiaFrameValue, 0.016f);
 
             tmpPosition     = startTargetPosition + (freezPosition ? Vector2.zero : offset * screenScale * (invertOffset ? -1 : 1));
             fingerSpeed     = target.anchoredPosition;
@@ -276,7 +276,7 @@ public class ScrollController : MonoBehaviour {
 
             if (inertiaPosition && touchCount == 0 && !posSpeed.Equals (Vector2.zero)) {
 
-                posSpeed    = Vector2.Lerp (posSpeed, Vector2.zero, PE + PD);
+                posSpeed    = Vector2.Lerp (posSpeed, Vector2.zero, inertiaFrameValue + lerpFPSDelta);
                 if (canPositionX != canPositionY) {
                     target.anchoredPosition += canPositionX? new Vector2(posSpeed.x,0):new Vector2(0,posSpeed.y);
                 } else {
@@ -305,25 +305,25 @@ public class ScrollController : MonoBehaviour {
                 Vector2 winSize = new Vector2 (viewport.rect.width * viewport.localScale.x, viewport.rect.height * viewport.localScale.y);
 
                 int
-                    ctrP = -1,
-                    ctrPY = -1;
+                    xBounceState = -1,
+                    yBounceState = -1;
 
                 if (conSize.x < winSize.x) {
-                    ctrP = 2;
+                    xBounceState = 2;
                 } else if (target.anchoredPosition.x - conSize.x > viewport.anchoredPosition.x - winSize.x) {
-                    ctrP = 3;
+                    xBounceState = 3;
                 } else if (target.anchoredPosition.x + conSize.x < viewport.anchoredPosition.x + winSize.x) {
-                    ctrP = 4;
+                    xBounceState = 4;
                 }
 
                 if (conSize.y < winSize.y) {
-                    ctrPY = 2;
+                    yBounceState = 2;
                 } else if (target.anchoredPosition.y + conSize.y * (1 - target.pivot.y) < viewport.anchoredPosition.y + winSize.y * (1 - viewport.pivot.y)) {
-                    ctrPY = 4;
+                    yBounceState = 4;
                 } else if (target.anchoredPosition.y - conSize.y * target.pivot.y > viewport.anchoredPosition.y - winSize.y * viewport.pivot.y) {
-                    ctrPY = 3;
+                    yBounceState = 3;
                 }
-                switch (ctrP) {
+                switch (xBounceState) {
 
                 case 2:
                     resPosX = Mathf.Lerp (resPosX, viewport.anchoredPosition.x, 1 - inertiaPosOverflowValue + getLerpFPSDelta (1 - inertiaPosOverflowValue, 0.016f));
@@ -338,7 +338,7 @@ public class ScrollController : MonoBehaviour {
                     break;
                 }
 
-                switch (ctrPY) {
+                switch (yBounceState) {
 
                 case 2:
                     resPosY = Mathf.Lerp (resPosY, viewport.anchoredPosition.y, 1 - inertiaPosOverflowValue + getLerpFPSDelta (1 - inertiaPosOverflowValue, 0.016f));

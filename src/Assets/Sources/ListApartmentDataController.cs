@@ -81,22 +81,22 @@ public class ListApartmentDataController : MonoBehaviour
 		// clip
 		if (PlayerPrefs.HasKey("clip"))
 		{
-			string s = PlayerPrefs.GetString("clip");
-			string s2 = string.Empty;
-			bool b = false;
+			string clipValue = PlayerPrefs.GetString("clip");
+			string komplexClip = string.Empty;
+			bool isClipOn = false;
 
-			Main.KomplexData[] es = Main.instance.DATA;
-			for (int i = 0; i < es.Length; i++)
+			Main.KomplexData[] komplexes = Main.instance.DATA;
+			for (int i = 0; i < komplexes.Length; i++)
 			{
-				s2 = es[i].id + "_" + es[i].imageId;
-				if (s == s2 && es[i].apartments == elementsData)
+				komplexClip = komplexes[i].id + "_" + komplexes[i].imageId;
+				if (clipValue == komplexClip && komplexes[i].apartments == elementsData)
 				{
-					b = true;
+					isClipOn = true;
 					break;
 				}
 			}
 
-			Main.instance.clipController.setValue(b);
+			Main.instance.clipController.setValue(isClipOn);
 		}
 		else
 		{

@@ -134,13 +134,13 @@ public class FloorsController : MonoBehaviour
         
         System.Collections.Generic.List<float> list = new System.Collections.Generic.List<float>();
 
-        float totalFloors = 0;
+        float maxArea = 0;
 
         for (int i = 0; i < data.Length; i++)
         {
-            float floor = data[i].area;
-            if (!list.Contains(floor)) list.Add(floor);
-            if (totalFloors < floor) totalFloors = floor;
+            float area = data[i].area;
+            if (!list.Contains(area)) list.Add(area);
+            if (maxArea < area) maxArea = area;
         }
 
         list.Sort(delegate (float a, float b)
@@ -159,7 +159,7 @@ public class FloorsController : MonoBehaviour
             maxSlider.value = maxSlider.maxValue;
         }
 
-        gameObject.SetActive(totalFloors >= 3);
+        gameObject.SetActive(maxArea >= 3);
 
         if (immediately)
         {

@@ -49,8 +49,8 @@ public class PanoramaLoader : MonoBehaviour {
 	
 	}
 	
-	public void setErrorButtonEvent(ButtonEvent bt) {
-		errorButtonEvent = bt;
+	public void setErrorButtonEvent(ButtonEvent buttonEvent) {
+		errorButtonEvent = buttonEvent;
 	}
 
 	void OnDisable() {
@@ -390,10 +390,10 @@ public class PanoramaLoader : MonoBehaviour {
 			i++;
 			switch(item.Key) {
 				case "STATUS":
-					string[] data = item.Value.Split(' ');
+					string[] split = item.Value.Split(' ');
 					int code = -1;
-					for(int y = 0; y < data.Length; y++) {
-						if(int.TryParse(data[y],out code)) {
+					for(int j = 0; j < split.Length; j++) {
+						if(int.TryParse(split[j],out code)) {
 							break;
 						}
 					}
