@@ -1,5 +1,4 @@
 using System.Collections;
-using SimpleJSON;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -260,8 +259,7 @@ public class VRSceneController : MonoBehaviour {
     }
     private void PreScene()
     {
-        GameObject panoramaCube;
-        panoramaCube = GameObject.Find("PanoramaCube");
+        GameObject panoramaCube = GameObject.Find("PanoramaCube");
         if (panoramaCube != null )
         {
             Destroy(panoramaCube);
@@ -303,7 +301,7 @@ public class VRSceneController : MonoBehaviour {
         {
             if (pins[i] == null)
             {
-                pins[i] = (PinController)Instantiate(pinPrefab, panoramaLoader.transform, false);
+                pins[i] = Instantiate(pinPrefab, panoramaLoader.transform, false);
                 Debug.Log("--VRSceneController-- Instantiate [" + (i + 1) + "/" + pins.Length + "]");
             }
             var canvas = pins[i].GetComponent<Canvas>();

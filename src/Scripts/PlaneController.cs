@@ -50,7 +50,7 @@ public class PlaneController : MonoBehaviour {
 		Debug.Log("--PlaneController-- pins.Length = " + pins.Length);
 		for(int i = 0; i < pins.Length; i++) {
 			if(pins[i] == null) {
-				pins[i] = (UIPinController)Instantiate(pinPrefab,pinsContainer.transform,false);
+				pins[i] = Instantiate(pinPrefab,pinsContainer.transform,false);
 				Debug.Log ("--PlaneController-- Instantiate [" + (i+1) + "/" + (pins.Length) +"]");
 			}
 			pins[i].init(data.pins[i]);

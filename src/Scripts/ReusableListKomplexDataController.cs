@@ -39,7 +39,7 @@ public class ReusableListKomplexDataController : MonoBehaviour {
 		}
 		for(int i = 0; i < reusableElements.Length; i++) {
 			if(reusableElements[i] == null) {
-				reusableElements[i] = (ListKomplexDataElement)Instantiate(elementPrefab,transform,false);
+				reusableElements[i] = Instantiate(elementPrefab,transform,false);
 			}
 		}
 	}

@@ -756,13 +756,9 @@ public class Main : MonoBehaviour
 
     public void displayAppartmentState(string appId)
     {
-        var cApid = string.Empty;
-
         for (int i = 0; i < DATA.Length; i++)
         {
-            cApid = DATA[i].id;
-
-            if (appId == cApid)
+            if (appId == DATA[i].id)
             {
                 apartmentsList.initialize(DATA[i].apartments, false);
                 apartmentsPage.show();
@@ -782,7 +778,7 @@ public class Main : MonoBehaviour
 
         if (startTime.ElapsedTicks < 10000)
         {
-            return ((double)startTime.ElapsedTicks / (double)10000).ToString("F2") + " ms";
+            return ((double)startTime.ElapsedTicks / 10000).ToString("F2") + " ms";
         }
         else
         {
@@ -1088,7 +1084,6 @@ public class Main : MonoBehaviour
 	}
     string SavePres(int room)
     {
-		int Room = room;
         StartCoroutine(SaveThis("dummy.png"));
         return "images/dummy.png";
     }

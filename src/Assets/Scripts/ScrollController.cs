@@ -108,7 +108,7 @@ public class ScrollController : MonoBehaviour {
     }
 
     void Start () {
-        screenScale = canvasHeight / (float) Screen.height;
+        screenScale = canvasHeight / Screen.height;
         dpiFactor   = (Screen.dpi == 0 ? 300 : Screen.dpi) / 295;
     }
 
@@ -159,7 +159,7 @@ public class ScrollController : MonoBehaviour {
     }
 
     public void reset() {
-        screenScale = canvasHeight / (float) Screen.height;
+        screenScale = canvasHeight / Screen.height;
 
         if (target != null) {
             target.anchoredPosition3D = new Vector3 (0, 0, Mathf.Abs (target.transform.parent.localPosition.z));

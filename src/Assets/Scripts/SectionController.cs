@@ -35,7 +35,7 @@ public class SectionController : MonoBehaviour {
 
         for (int i = 0; i < elements.Length; i++) {
             if (elements[i] == null)
-                elements[i] = Instantiate(elementPrefab, collectionContainer.transform, false) as SectionElement;
+                elements[i] = Instantiate(elementPrefab, collectionContainer.transform, false);
 
             elements[i].label.text = elementsData[i];
         }

@@ -79,9 +79,9 @@ public class ListApartmentDataController : MonoBehaviour
 
 
 		// clip
-		if (PlayerPrefs.HasKey("clip"))
+		if (PlayerPrefs.HasKey(Main.CLIP))
 		{
-			string clipValue = PlayerPrefs.GetString("clip");
+			string clipValue = PlayerPrefs.GetString(Main.CLIP);
 			string komplexClip = string.Empty;
 			bool isClipOn = false;
 

@@ -72,11 +72,11 @@ public class ListKomplexDataController : MonoBehaviour
 
 
 		// clip
-		bool hasClip = PlayerPrefs.HasKey("clip");
+		bool hasClip = PlayerPrefs.HasKey(Main.CLIP);
 		string clipValue = string.Empty;
 		if (hasClip)
 		{
-			clipValue = PlayerPrefs.GetString("clip");
+			clipValue = PlayerPrefs.GetString(Main.CLIP);
 		}
 
 

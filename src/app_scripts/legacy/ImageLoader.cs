@@ -95,7 +95,7 @@ public class ImageLoader : MonoBehaviour
 
         if (arf != null)
         {
-            arf.aspectRatio = (float)target.texture.width / (float)target.texture.height;
+            arf.aspectRatio = (float)target.texture.width / target.texture.height;
         }
         else
         {
